@@ -132,10 +132,11 @@ public class SelfRadioVTests : IDisposable
     [Fact]
     public void AcceptPlaysTheSelectedSongAtVolume08()
     {
-        Song("a.wav", 0.3f);
+        File.WriteAllText(Path.Combine(Music, "a.wav"), "not a song");
         Song("b.wav", 0.5f);
         Start();
         Frame("F5");
+        Frame("FrontendAccept");  // a song that does not read plays nothing, and the script goes on
         Frame("FrontendDown");
         Frame("FrontendAccept");
         Assert.Equal(0.5f * 0.8f, PeakOfNext(), 4);

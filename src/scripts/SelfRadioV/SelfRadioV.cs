@@ -167,15 +167,23 @@ public class SelfRadio_GTARealUI : Script
 
         StopTrack();
 
-        reader = new AudioFileReader(tracks[idx])
+        try
         {
-            Volume = volume
-        };
+            reader = new AudioFileReader(tracks[idx])
+            {
+                Volume = volume
+            };
 
-        output = new WaveOutEvent();
-        output.Init(reader);
-        output.Play();
-        isPlaying = true;
+            output = new WaveOutEvent();
+            output.Init(reader);
+            output.Play();
+            isPlaying = true;
+        }
+        catch
+        {
+            StopTrack();
+            return;
+        }
 
         output.PlaybackStopped += (s, e) => {
             if (reader != null && reader.Position >= reader.Length && tracks.Count > 0)
