@@ -36,7 +36,7 @@ public class SelfRadio_GTARealUI : Script
     private bool menuOpen = false;
 
     private readonly string iniPath = "scripts\\SelfRadioV.ini";
-    private int toggleKey = 0x74; 
+    private int toggleKey = VK_F5;
 
     private const int VK_F5 = 0x74;
     private const int VK_MINUS = 0xBD;   // OEM_MINUS
