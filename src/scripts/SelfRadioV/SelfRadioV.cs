@@ -367,7 +367,7 @@ public class SelfRadio_GTARealUI : Script
         instr.CallFunction("CLEAR_ALL");
         instr.CallFunction("TOGGLE_MOUSE_BUTTONS", 0);
 
-        string left = Glyph((Control)VK_MINUS); 
+        string left = Glyph(Control.FrontendLeft); 
         string right = Glyph(Control.FrontendRight);
 
         string playPause = Glyph(Control.Jump); 
@@ -400,7 +400,7 @@ public class SelfRadio_GTARealUI : Script
             }
         }
 
-        if (Game.IsControlJustPressed((Control)VK_EQUALS))
+        if (Game.IsControlJustPressed(Control.FrontendDown))
         {
             if (tracks.Count > 0)
             {
@@ -419,7 +419,7 @@ public class SelfRadio_GTARealUI : Script
         if (Game.IsControlJustPressed(Control.Jump))
             TogglePause();
 
-        if (Game.IsControlJustPressed((Control)VK_MINUS))
+        if (Game.IsControlJustPressed(Control.FrontendLeft))
             PrevTrack();
 
         if (Game.IsControlJustPressed(Control.FrontendRight))
@@ -452,8 +452,8 @@ public class SelfRadio_GTARealUI : Script
         {
             Game.DisableAllControlsThisFrame();
             Game.EnableControlThisFrame(Control.FrontendUp);
-            Game.EnableControlThisFrame((Control)VK_EQUALS);
-            Game.EnableControlThisFrame((Control)VK_MINUS);
+            Game.EnableControlThisFrame(Control.FrontendDown);
+            Game.EnableControlThisFrame(Control.FrontendLeft);
             Game.EnableControlThisFrame(Control.FrontendRight);
             Game.EnableControlThisFrame(Control.FrontendAccept);
             Game.EnableControlThisFrame(Control.FrontendCancel);
